@@ -220,7 +220,7 @@ namespace App
                     // of the list for this refresh.
                     try
                     {
-                        ObservableCollection<WindowItem> windows = new ObservableCollection<WindowItem>();
+                        ObservableCollection<ProcessInfo> windows = new ObservableCollection<ProcessInfo>();
                         foreach (ProcessThread thread in p.Threads)
                         {
                             NativeMethods.EnumThreadWindows((uint)thread.Id, (hWnd, lParam) =>
@@ -237,7 +237,7 @@ namespace App
                                         string title = sbRet.ToString();
                                         if (title != "")
                                         {
-                                            windows.Add(new WindowItem { WindowHandle = hWnd, Title = title });
+                                            windows.Add(new ProcessInfo { WindowHandle = hWnd, Title = title });
                                         }
                                     }
                                 }
@@ -270,19 +270,19 @@ namespace App
                                 userName = string.Concat(ResourceStrings.ReadResourceString(1432), userName, ResourceStrings.ReadResourceString(1437));
                                 ProcessViewModel model = new ProcessViewModel
                                 {
-                                    Process = p,
-                                    UserName = userName,
-                                    ImageSource = image,
-                                    Bitmap = icon.ToBitmap(),
-                                    Title = p.MainWindowTitle,
-                                    Name = p.ProcessName,
-                                    Windows = windows
+                                    AssociatedProcess = p,
+                                    ProcessOwnerName = userName,
+                                    ProcessImage = image,
+                                    ProcessIcon = icon.ToBitmap(),
+                                    MainWindowTitle = p.MainWindowTitle,
+                                    ProcessName = p.ProcessName,
+                                    ChildWindows = windows
                                 };
-                                panels.Add(new ProcessPanel { Model = model });
+                                panels.Add(new ProcessPanel { AssociatedProcessData = model });
                             }
                             else
                             {
-                                panel.Model.Windows = windows;
+                                panel.AssociatedProcessData.ChildWindows = windows;
                                 panels.Add(panel);
                             }
                         }
@@ -330,7 +330,7 @@ namespace App
         {
             foreach (ProcessPanel panel in processList.Items)
             {
-                if (panel != null && panel.Model != null && panel.Model.Process != null && panel.Model.Process.Id == pid)
+                if (panel != null && panel.AssociatedProcessData != null && panel.AssociatedProcessData.AssociatedProcess != null && panel.AssociatedProcessData.AssociatedProcess.Id == pid)
                 {
                     return panel;
                 }
@@ -370,8 +370,8 @@ namespace App
                 {
                     if (panel != null)
                     {
-                        ProcessViewModel model = panel.Model;
-                        ToolStripMenuItem moreMenuItem = new ToolStripMenuItem(model.Name, model.Bitmap);
+                        ProcessViewModel model = panel.AssociatedProcessData;
+                        ToolStripMenuItem moreMenuItem = new ToolStripMenuItem(model.ProcessName, model.ProcessIcon);
                         moreMenuItem.Tag = model;
                         contextMenuStrip.Items.Add(moreMenuItem);
                         ToolStripMenuItem killMenuItem = new ToolStripMenuItem(ResourceStrings.ReadResourceString(1458));
@@ -411,7 +411,7 @@ namespace App
                 if (model != null)
                 {
                     ProcessHelper.StartProcessRunner(model, null);
-                    if (AppSettings.IsTipEnabled(string.Concat(4, ResourceStrings.ReadResourceString(1130))))
+                    if (AppSettings.GetFlag(SettingKey.Build(4, ResourceStrings.ReadResourceString(1130))))
                     {
                         new ProcessErrorArgs(Application.Current.MainWindow.Icon, TipType.ProcessTask, null).Show();
                     }
@@ -426,9 +426,9 @@ namespace App
             {
                 // When confirmation is turned on, cancelling or closing the dialog aborts the
                 // action.
-                if (!AppSettings.NoConfirm)
+                if (!AppSettings.SkipConfirmation)
                 {
-                    Window window = UIHelper.GetOwnerWindow(this);
+                    Window window = Window.GetWindow(this);
                     ConfirmDialog msgwindow = new ConfirmDialog(window.Icon, ResourceStrings.ReadResourceString(978));
                     msgwindow.Owner = window;
                     if (msgwindow.ShowDialog() != true)
@@ -440,7 +440,7 @@ namespace App
                 if (model != null)
                 {
                     ProcessHelper.StartWindowCloser(model, null);
-                    if (AppSettings.IsTipEnabled(string.Concat(4, ResourceStrings.ReadResourceString(1130))))
+                    if (AppSettings.GetFlag(SettingKey.Build(4, ResourceStrings.ReadResourceString(1130))))
                     {
                         new ProcessErrorArgs(Application.Current.MainWindow.Icon, TipType.ProcessTask, null).Show();
                     }
@@ -490,9 +490,9 @@ namespace App
 
         private void resExplorerBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (!AppSettings.NoConfirm)
+            if (!AppSettings.SkipConfirmation)
             {
-                Window window = UIHelper.GetOwnerWindow(this);
+                Window window = Window.GetWindow(this);
                 ConfirmDialog msgwindow = new ConfirmDialog(window.Icon, ResourceStrings.ReadResourceString(978));
                 msgwindow.Owner = window;
                 bool? results = msgwindow.ShowDialog();
@@ -528,9 +528,9 @@ namespace App
 
         private void ShutDownOrResetSystem(bool Reset)
         {
-            if (!AppSettings.NoConfirm)
+            if (!AppSettings.SkipConfirmation)
             {
-                Window window = UIHelper.GetOwnerWindow(this);
+                Window window = Window.GetWindow(this);
                 ConfirmDialog msgwindow = new ConfirmDialog(window.Icon, ResourceStrings.ReadResourceString(978));
                 msgwindow.Owner = window;
                 bool? results = msgwindow.ShowDialog();

@@ -3,6 +3,8 @@ public sealed partial class ProcessPanel:System.Windows.Controls.UserControl {
 
 public ProcessPanel() {
 InitializeComponent();
+// The property is registered under a hidden name, so the views get the model through the property object itself.
+ActionPanel.SetBinding(System.Windows.FrameworkElement.DataContextProperty, new System.Windows.Data.Binding { Source=this, Path=new System.Windows.PropertyPath(AssociatedProcessDataProperty) });
 }
 
 /// <summary>
@@ -24,7 +26,7 @@ private void KillBtnClick(object sender, System.Windows.RoutedEventArgs e) {
 // it, cancels the action.
 if (!App.AppSettings.SkipConfirmation) {
 System.Windows.Window owner=System.Windows.Window.GetWindow(this);
-App.ConfirmDialog dialog=new App.ConfirmDialog(owner.Title, App.ResourceStrings.ReadResourceString(978));
+App.ConfirmDialog dialog=new App.ConfirmDialog(owner.Icon, App.ResourceStrings.ReadResourceString(978));
 dialog.Owner=owner;
 if (dialog.ShowDialog()!=true) {
 return;
@@ -42,7 +44,7 @@ App.ProcessHelper.StartWindowCloser(processData, new App.VoidAction(this.OnClose
 private void btnRestart_Click(object sender, System.Windows.RoutedEventArgs e) {
 if (!App.AppSettings.SkipConfirmation) {
 System.Windows.Window owner=System.Windows.Window.GetWindow(this);
-App.ConfirmDialog dialog=new App.ConfirmDialog(owner.Title, App.ResourceStrings.ReadResourceString(978));
+App.ConfirmDialog dialog=new App.ConfirmDialog(owner.Icon, App.ResourceStrings.ReadResourceString(978));
 dialog.Owner=owner;
 if (dialog.ShowDialog()!=true) {
 return;
@@ -69,7 +71,7 @@ private void ResumeAfterClose() {
 try {
 ActionPanel.IsEnabled=true;
 if (App.AppSettings.GetFlag(App.SettingKey.Build(4, App.ResourceStrings.ReadResourceString(1130)))) {
-App.InstanceHolder20.Invoke(new App.ProcessErrorArgs(System.Windows.Application.Current.MainWindow.Title, App.ProcessErrorKind.Completed, null));
+new App.ProcessErrorArgs(System.Windows.Application.Current.MainWindow.Icon, App.TipType.ProcessTask, null).Show();
 }
 }
 catch {
@@ -84,7 +86,7 @@ private void ResumeAfterRestart() {
 try {
 ActionPanel.IsEnabled=true;
 if (App.AppSettings.GetFlag(App.SettingKey.Build(4, App.ResourceStrings.ReadResourceString(1130)))) {
-App.InstanceHolder20.Invoke(new App.ProcessErrorArgs(System.Windows.Application.Current.MainWindow.Title, App.ProcessErrorKind.Completed, null));
+new App.ProcessErrorArgs(System.Windows.Application.Current.MainWindow.Icon, App.TipType.ProcessTask, null).Show();
 }
 }
 catch {

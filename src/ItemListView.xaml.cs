@@ -37,9 +37,10 @@ namespace App
                     itemsPanel.Children.Add(item);
                 }
 
+                // The previous collection's handler is detached, so only the new one alters the panel.
+                if (_items != null)
+                    _items.CollectionChanged -= _items_CollectionChanged;
                 _items = value;
-                // The handler is attached once per assignment and the previous collection's
-                // handler stays attached.
                 _items.CollectionChanged += _items_CollectionChanged;
             }
         }
@@ -49,17 +50,21 @@ namespace App
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    // Only the first new item is added, always at the end of the panel, so a
-                    // multi-item add or an insert in the middle leaves the panel out of order.
+                    // ObservableCollection adds one item at a time; it goes in at the same index.
                     var added = e.NewItems[0] as ProcessPanel;
-                    itemsPanel.Children.Add(added);
+                    itemsPanel.Children.Insert(e.NewStartingIndex, added);
                     return;
                 case NotifyCollectionChangedAction.Remove:
                     // Relies on panel children matching collection order one to one; move, replace
-                    // and reset fall through below and change nothing.
+                    // and reset fall through below and rebuild the panel from the collection.
                     itemsPanel.Children.RemoveAt(e.OldStartingIndex);
                     return;
                 default:
+                    itemsPanel.Children.Clear();
+                    foreach (ProcessPanel item in _items)
+                    {
+                        itemsPanel.Children.Add(item);
+                    }
                     return;
             }
         }

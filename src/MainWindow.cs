@@ -130,9 +130,9 @@ namespace App
             if (File.Exists(setupPath))
             {
                 // A suffix is appended to the file's version string before parsing. Only a setup
-                // strictly newer than the running version is offered. If parsing fails here the
-                // exception is not caught.
-                if (fileVersion != null && new Version(string.Concat(fileVersion.FileVersion.Trim(), ResourceStrings.ReadResourceString(1228))) > versionProvider.GetCurrentVersion())
+                // strictly newer than the running version is offered; one with no version string,
+                // or one that does not parse, counts as not newer.
+                if (fileVersion != null && fileVersion.FileVersion != null && Version.TryParse(string.Concat(fileVersion.FileVersion.Trim(), ResourceStrings.ReadResourceString(1228)), out Version setupVersion) && setupVersion > versionProvider.GetCurrentVersion())
                 {
                     MessageBoxEx.YesText = ResourceStrings.ReadResourceString(1233);
                     MessageBoxEx.NoText = ResourceStrings.ReadResourceString(1248);
@@ -259,6 +259,7 @@ namespace App
                                 // The large icon becomes the list image. The small icon, loaded
                                 // next, is converted to the bitmap shown in the tray menu.
                                 ImageSource image = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                                icon.Dispose();
                                 icon = IconExtractor.GetIcon(p.MainModule.FileName, true, IconSize.Small, IconState.Normal);
                                 WindowsIdentity identity = SystemHelper.GetProcessUser(p);
                                 string userName = identity.Name;
@@ -278,6 +279,7 @@ namespace App
                                     ProcessName = p.ProcessName,
                                     ChildWindows = windows
                                 };
+                                icon.Dispose();
                                 panels.Add(new ProcessPanel { AssociatedProcessData = model });
                             }
                             else
@@ -507,10 +509,14 @@ namespace App
             {
                 try
                 {
-                    // Each matching process is killed and one new instance is started per killed
-                    // process. A failure on one process does not stop the loop.
+                    // Each matching process is killed and waited for; one new instance is started
+                    // once none is left. A failure on one process does not stop the loop.
                     proc.Kill();
-                    Process.Start(ResourceStrings.ReadResourceString(1415));
+                    proc.WaitForExit();
+                    if (Process.GetProcessesByName(ResourceStrings.ReadResourceString(1415)).Length == 0)
+                    {
+                        Process.Start(ResourceStrings.ReadResourceString(1415));
+                    }
                 }
                 catch { }
             }

@@ -67,7 +67,7 @@ namespace App
         /// </summary>
         private void ScanAdminExe()
         {
-            bool iaAdmin = false;
+            bool isAdmin = false;
             PipeClient client = null;
             try
             {
@@ -76,7 +76,7 @@ namespace App
                 PipeResult r = client.Send(request);
                 if (r == PipeResult.Success)
                 {
-                    iaAdmin = true;
+                    isAdmin = true;
                 }
                 else if (r == PipeResult.Pending)
                 {
@@ -85,7 +85,7 @@ namespace App
                     PipeResponse response = client.Receive(request, true);
                     if (response.Success)
                     {
-                        iaAdmin = true;
+                        isAdmin = true;
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace App
                     client.Dispose();
                 }
             }
-            if (iaAdmin == false)
+            if (isAdmin == false)
             {
                 shutDownButton.IsEnabled = false;
                 resSystemButton.IsEnabled = false;
@@ -249,10 +249,9 @@ namespace App
 
                         if (windows.Count > 0)
                         {
-                            // Despite the name, the lookup matches on process id. A found panel
-                            // keeps its icon, user name and title, and only its window list is
-                            // replaced.
-                            ProcessPanel panel = GetProcessModelByMainWindowHandle(p.Id);
+                            // A panel found for this process id keeps its icon, user name and
+                            // title, and only its window list is replaced.
+                            ProcessPanel panel = GetProcessPanelByProcessId(p.Id);
                             if (panel == null)
                             {
                                 DrawingIcon icon = IconExtractor.GetIcon(p.MainModule.FileName, true, IconSize.Large, IconState.Normal);
@@ -328,7 +327,7 @@ namespace App
             }
         }
 
-        private ProcessPanel GetProcessModelByMainWindowHandle(int pid)
+        private ProcessPanel GetProcessPanelByProcessId(int pid)
         {
             foreach (ProcessPanel panel in processList.Items)
             {
@@ -548,16 +547,16 @@ namespace App
 
             string cmd = ResourceStrings.ReadResourceString(1494);
             string argumentPrefix = ResourceStrings.ReadResourceString(1511);
-            string shutdownOrInfo;
+            string shutdownOrRestart;
             if (Reset == true)
             {
-                shutdownOrInfo = ResourceStrings.ReadResourceString(1517);
+                shutdownOrRestart = ResourceStrings.ReadResourceString(1517);
             }
             else
             {
-                shutdownOrInfo = ResourceStrings.ReadResourceString(1514);
+                shutdownOrRestart = ResourceStrings.ReadResourceString(1514);
             }
-            ProcessStartInfo info = new ProcessStartInfo(cmd, string.Concat(argumentPrefix, shutdownOrInfo, ResourceStrings.ReadResourceString(1520)));
+            ProcessStartInfo info = new ProcessStartInfo(cmd, string.Concat(argumentPrefix, shutdownOrRestart, ResourceStrings.ReadResourceString(1520)));
             info.UseShellExecute = true;
             info.WindowStyle = ProcessWindowStyle.Hidden;
             Process proc = Process.Start(info);

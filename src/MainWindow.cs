@@ -496,8 +496,7 @@ namespace App
                 Window window = Window.GetWindow(this);
                 ConfirmDialog msgwindow = new ConfirmDialog(window.Icon, ResourceStrings.ReadResourceString(978));
                 msgwindow.Owner = window;
-                bool? results = msgwindow.ShowDialog();
-                if (results != true)
+                if (msgwindow.ShowDialog() != true)
                 {
                     return;
                 }
@@ -538,8 +537,7 @@ namespace App
                 Window window = Window.GetWindow(this);
                 ConfirmDialog msgwindow = new ConfirmDialog(window.Icon, ResourceStrings.ReadResourceString(978));
                 msgwindow.Owner = window;
-                bool? results = msgwindow.ShowDialog();
-                if (results != true)
+                if (msgwindow.ShowDialog() != true)
                 {
                     return;
                 }
@@ -571,7 +569,7 @@ namespace App
 
         private void donateLbl_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            bool isSuccess = ConfirmDialog.OpenDonatePage();
+            ConfirmDialog.OpenDonatePage();
         }
 
         /// <summary>
@@ -589,7 +587,7 @@ namespace App
 
         private void supportLbl_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            bool isSuccess = SystemHelper.OpenUrl(string.Concat(ResourceStrings.ReadResourceString(1715), 4));
+            SystemHelper.OpenUrl(string.Concat(ResourceStrings.ReadResourceString(1715), 4));
         }
 
         private void notify_MouseUp(object sender, WinFormMouseEventArgs e)

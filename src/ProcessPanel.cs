@@ -60,7 +60,7 @@ App.ProcessHelper.StartProcessRunner(processData, new App.VoidAction(this.OnRest
 private void OnCloseFinished() {
 // The finish callback may run off the UI thread, so re-enabling the panel is marshalled to the
 // dispatcher; Invoke blocks the caller until ResumeAfterClose has run.
-object result = Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new App.VoidAction(this.ResumeAfterClose));
+Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new App.VoidAction(this.ResumeAfterClose));
 }
 
 /// <summary>
@@ -79,7 +79,7 @@ catch {
 }
 
 private void OnRestartFinished() {
-object result = Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new App.VoidAction(this.ResumeAfterRestart));
+Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new App.VoidAction(this.ResumeAfterRestart));
 }
 
 private void ResumeAfterRestart() {

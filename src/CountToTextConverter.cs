@@ -11,15 +11,14 @@ namespace App
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var item = (value as ObservableCollection<ProcessInfo>);
-            if (item == null)
+            var windows = value as ObservableCollection<ProcessInfo>;
+            if (windows == null)
                 return "";
-            if(item.Count != 1)
+            if(windows.Count != 1)
             {
-                int num = item.Count;
                 // Any other count, including zero, becomes the number followed by the fixed
                 // suffix, e.g. 3 gives "3 ..." with the suffix.
-                return num.ToString() + " 개의 창을 가지고 있습니다";
+                return windows.Count.ToString() + " 개의 창을 가지고 있습니다";
             }
             return "";
         }

@@ -40,12 +40,12 @@ namespace App
             }
         }
 
-        void InvokePropertyChanged(string _pName)
+        void InvokePropertyChanged(string propertyName)
         {
             // Does nothing when no one has subscribed.
             if (PropertyChanged != null)
             {
-                this.PropertyChanged(this, new PropertyChangedEventArgs(_pName));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
